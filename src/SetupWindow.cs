@@ -197,7 +197,7 @@ sealed class SetupWindow : Form {
         // After completion the primary button opens the installed app; if opening fails, the error
         // is shown and the window stays open.
         if (completed) {
-            try { InstallRunner.OpenDrarenix(destination); Close(); }
+            try { InstallRunner.OpenMogahmo(destination); Close(); }
             catch (Exception error) { MessageBox.Show(this, error.Message, Text, MessageBoxButtons.OK, MessageBoxIcon.Error); }
             return;
         }

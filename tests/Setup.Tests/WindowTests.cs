@@ -1,0 +1,98 @@
+using System;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Xunit;
+
+// Windows Forms wants one thread, so no two tests run at once.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+public class WindowTests
+{
+    internal static SetupWindow Open(bool english, string destination = null)
+    {
+        SetupLocale.English = english;
+        var window = new SetupWindow(destination);
+        window.Show();
+        Application.DoEvents();
+        return window;
+    }
+
+    internal static T Field<T>(SetupWindow window, string name)
+    {
+        return (T)typeof(SetupWindow).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(window);
+    }
+
+    internal static void PumpUntil(Func<bool> done, int seconds)
+    {
+        DateTime end = DateTime.Now.AddSeconds(seconds);
+        while (!done() && DateTime.Now < end)
+        {
+            Application.DoEvents();
+            Thread.Sleep(10);
+        }
+    }
+
+    [Fact]
+    public void OpensOnTheFirstSlide()
+    {
+        using (SetupWindow window = Open(true))
+        {
+            Assert.Equal("1 / 5", Field<Label>(window, "count").Text);
+            Assert.Equal("Pick up where you left off.", Field<Label>(window, "slideTitle").Text);
+            Assert.Equal("Ready to install", Field<Label>(window, "status").Text);
+            Assert.StartsWith("VERSION 1.0.0", Field<Label>(window, "badge").Text);
+            Assert.Equal("Install Drarenix", Field<Button>(window, "primary").Text);
+        }
+    }
+
+    [Fact]
+    public void SlidesWrapAndManualNavigationStopsAutoplay()
+    {
+        using (SetupWindow window = Open(true))
+        {
+            Label count = Field<Label>(window, "count");
+            Button playback = Field<Button>(window, "playback");
+            if (playback.Text == "Play") playback.PerformClick();
+            Assert.Equal("Pause", playback.Text);
+            PumpUntil(() => count.Text != "1 / 5", 8);
+            Assert.Equal("2 / 5", count.Text);
+
+            Field<Button>(window, "previous").PerformClick();
+            Field<Button>(window, "previous").PerformClick();
+            Assert.Equal("5 / 5", count.Text);
+            Assert.Equal("Play", playback.Text);
+
+            playback.PerformClick();
+            Field<Button>(window, "next").PerformClick();
+            Assert.Equal("1 / 5", count.Text);
+            Assert.Equal("Play", playback.Text);
+        }
+    }
+
+    [Fact]
+    public void LanguageChooserFlipsTheTexts()
+    {
+        using (SetupWindow window = Open(false))
+        {
+            ComboBox language = Field<ComboBox>(window, "language");
+            Assert.Equal("Gardez le fil.", Field<Label>(window, "slideTitle").Text);
+            language.SelectedIndex = 1;
+            Assert.Equal("Pick up where you left off.", Field<Label>(window, "slideTitle").Text);
+            Assert.Equal("Next", Field<Button>(window, "next").Text);
+            language.SelectedIndex = 0;
+            Assert.Equal("Prêt à installer", Field<Label>(window, "status").Text);
+            Assert.Equal("Installer Drarenix", window.Text);
+        }
+    }
+
+    [Fact]
+    public void CancelClosesTheWindow()
+    {
+        using (SetupWindow window = Open(true))
+        {
+            Field<Button>(window, "dismiss").PerformClick();
+            Assert.False(window.Visible);
+        }
+    }
+}
