@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
@@ -93,6 +94,57 @@ public class WindowTests
         {
             Field<Button>(window, "dismiss").PerformClick();
             Assert.False(window.Visible);
+        }
+    }
+
+    [Fact]
+    public void InstallEndsOnTheCompletionScreen()
+    {
+        string folder = Path.Combine(Path.GetTempPath(), "Mogahmo Test " + Guid.NewGuid().ToString("N"));
+        int leftovers = Directory.GetDirectories(Path.GetTempPath(), "Mogahmo-Setup-*").Length;
+        try
+        {
+            using (SetupWindow window = Open(true, folder))
+            {
+                Label status = Field<Label>(window, "status");
+                Field<Button>(window, "primary").PerformClick();
+                window.Close();
+                Assert.True(window.Visible);
+                PumpUntil(() => status.Text == "Installing Drarenix files…", 10);
+                Assert.Equal("Installing Drarenix files…", status.Text);
+                PumpUntil(() => status.Text.StartsWith("Installation "), 30);
+                Assert.Equal("Installation complete", status.Text);
+                Assert.Equal(0, window.ExitCode);
+                Assert.Equal("Open Drarenix", Field<Button>(window, "primary").Text);
+                Assert.True(File.Exists(Path.Combine(folder, "Mogahmo.exe")));
+                Assert.Equal(leftovers, Directory.GetDirectories(Path.GetTempPath(), "Mogahmo-Setup-*").Length);
+            }
+        }
+        finally
+        {
+            if (Directory.Exists(folder)) Directory.Delete(folder, true);
+        }
+    }
+
+    [Fact]
+    public void FailedInstallOffersTryAgain()
+    {
+        string file = Path.GetTempFileName();
+        try
+        {
+            using (SetupWindow window = Open(true, Path.Combine(file, "Mogahmo")))
+            {
+                Label status = Field<Label>(window, "status");
+                Field<Button>(window, "primary").PerformClick();
+                PumpUntil(() => status.Text.StartsWith("Installation "), 30);
+                Assert.Equal("Installation was interrupted. Close Drarenix and try again.", status.Text);
+                Assert.Equal(1, window.ExitCode);
+                Assert.Equal("Try again", Field<Button>(window, "primary").Text);
+            }
+        }
+        finally
+        {
+            File.Delete(file);
         }
     }
 }
