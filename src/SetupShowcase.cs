@@ -9,6 +9,7 @@ internal sealed class Showcase : Control
     private Image previous;
     private Image current;
     private bool centered;
+    private bool previousCentered;
     private int started;
     private readonly Timer transition = new Timer { Interval = 16 };
     internal Showcase()
@@ -35,6 +36,7 @@ internal sealed class Showcase : Control
         // outgoing image exists.
         previous = animate && !centered ? current : null;
         current = image;
+        previousCentered = this.centered;
         this.centered = centered;
         started = Environment.TickCount;
         if (previous != null) transition.Start();
@@ -59,7 +61,7 @@ internal sealed class Showcase : Control
             // Clipping to the rounded outline keeps image corners from covering the border arcs,
             // and the saved state is restored before the border is drawn.
             canvas.SetClip(outline);
-            if (previous != null) DrawImage(canvas, previous, frame, false, 1);
+            if (previous != null) DrawImage(canvas, previous, frame, previousCentered, 1);
             // Opacity ramps from 0 to 1 over 230 ms; for example, 115 ms after SetImage the new
             // image is drawn at 0.5 over the fully opaque old one.
             float opacity = previous == null ? 1 : Math.Min(1, Math.Max(0, (Environment.TickCount - started) / 230f));

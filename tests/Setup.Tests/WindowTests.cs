@@ -1,4 +1,5 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Reflection;
 using System.Threading;
@@ -145,6 +146,24 @@ public class WindowTests
         finally
         {
             File.Delete(file);
+        }
+    }
+
+    [Fact]
+    public void OutgoingIconKeepsItsCentredSizeDuringTheFade()
+    {
+        using (var showcase = new Showcase { Size = new Size(200, 200) })
+        using (var icon = new Bitmap(100, 100))
+        using (var slide = new Bitmap(100, 100))
+        using (var shot = new Bitmap(200, 200))
+        {
+            using (Graphics paint = Graphics.FromImage(icon)) paint.Clear(Color.Red);
+            showcase.SetImage(icon, false, true);
+            showcase.SetImage(slide, true, false);
+            showcase.DrawToBitmap(shot, new Rectangle(0, 0, 200, 200));
+            // The new slide is transparent, so only the outgoing icon shows: in the middle 48 percent.
+            Assert.Equal(Color.Red.ToArgb(), shot.GetPixel(100, 100).ToArgb());
+            Assert.NotEqual(Color.Red.ToArgb(), shot.GetPixel(20, 100).ToArgb());
         }
     }
 }
